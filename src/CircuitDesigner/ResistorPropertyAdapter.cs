@@ -1,0 +1,31 @@
+using MindFusion.Diagramming.WinForms;
+
+namespace CircuitDesigner
+{
+    /// <summary>
+    /// Wraps a component's data for a property grid; Value maps to slot 0 of CustomProperties.
+    /// </summary>
+    public class ResistorPropertyAdapter
+    {
+        private readonly ComponentData _componentData;
+
+        public ResistorPropertyAdapter(ComponentData componentData)
+        {
+            _componentData = componentData;
+        }
+
+        [System.ComponentModel.Category("General")]
+        public string Name => _componentData.ClassName;
+
+        [System.ComponentModel.Category("Electrical Parameters")]
+        [System.ComponentModel.DisplayName("Resistance")]
+        [System.ComponentModel.Description("Resistance value in Ohms.")]
+        public double Value
+        {
+            // With no stored values, the grid shows 100 instead of failing on an empty array.
+            get => _componentData.CustomProperties.Length > 0 ? _componentData.CustomProperties[0] : 100.0;
+            // Edits are dropped when the array is empty, so the shown default never gets saved.
+            set { if (_componentData.CustomProperties.Length > 0) _componentData.CustomProperties[0] = value; }
+        }
+    }
+}
