@@ -45,7 +45,7 @@ namespace MindFusion.Diagramming
         internal Diagram Parent { get; set; }
         public object Tag { get; set; }
         public string Text { get => text; set { text = value; Changed(); } }
-        protected void Changed() => Parent?.Invalidate();
+        private protected void Changed() => Parent?.Invalidate();
     }
 
     public abstract class DiagramNode : DiagramItem
