@@ -19,6 +19,7 @@ namespace CircuitDesigner
         private static List<ShapeNode> currentComponents = null;
         private static List<CircuitJunction> currentJunctions = null;
         private static Timer simulationTimer = null;
+        private static Diagram currentDiagram = null;
         public class CircuitJunction
         {
             public int Id { get; set; }
@@ -535,8 +536,9 @@ namespace CircuitDesigner
                 return;
             }
             SetSimulationRunning(true);
-            // The timer and its handler are created once; the handler captures the first diagram
-            // passed in.
+            // The timer and its handler are created once; the handler reads the diagram of the
+            // latest start.
+            currentDiagram = diagram;
             if (simulationTimer == null)
             {
                 simulationTimer = new System.Windows.Forms.Timer();
@@ -545,8 +547,8 @@ namespace CircuitDesigner
                 {
                     if (GetSimulationRunning())
                     {
-                        diagram.Invalidate();
-                        RunSimulationTick(currentComponents, currentJunctions, diagram);
+                        currentDiagram.Invalidate();
+                        RunSimulationTick(currentComponents, currentJunctions, currentDiagram);
                     }
                     else
                     {

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using CircuitDesigner;
 using MindFusion.Diagramming;
 using Xunit;
@@ -40,6 +41,26 @@ public class SimulationTests
         Assert.All(diagram.Links, l => Assert.Equal("", l.Text));
         Assert.Same(dark, led.Image);
         Assert.False(CircuitSimulator.GetSimulationRunning());
+    }
+
+    [Fact]
+    public void TimerTicksSolveTheDiagramStartedLast()
+    {
+        var first = new Diagram();
+        DataManager.LoadCircuit(first, SamplePath);
+        CircuitSimulator.RunSimulation(first);
+        CircuitSimulator.StopSimulation(first);
+        var second = new Diagram();
+        DataManager.LoadCircuit(second, SamplePath);
+        CircuitSimulator.RunSimulation(second);
+
+        second.Nodes.Select(n => n.Tag).OfType<ResistorData>().Single().CustomProperties = new[] { 90.0 };
+        object timer = typeof(CircuitSimulator).GetField("simulationTimer", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        timer.GetType().GetMethod("OnTick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(timer, new object[] { EventArgs.Empty });
+        double[] volts = second.Links.Select(Volts).ToArray();
+        CircuitSimulator.StopSimulation(second);
+
+        Assert.Equal(new[] { 9.0, 8.1, 0.0 }, volts);
     }
 
     [Theory]
