@@ -127,6 +127,12 @@ namespace CircuitDesigner
 
         private void clearButton_MouseDown(object sender, MouseEventArgs e)
         {
+            // As with Load, a running simulation is stopped before its nodes are removed.
+            if (CircuitSimulator.GetSimulationRunning())
+            {
+                CircuitSimulator.StopSimulation(diagramView1.Diagram);
+                simulate_button.Text = "Simulate";
+            }
             // The diagram, the instance list and the counter are reset together so ids start over
             // on an empty canvas.
             diagramView1.Diagram.ClearAll();
