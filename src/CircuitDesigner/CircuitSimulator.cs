@@ -232,8 +232,8 @@ namespace CircuitDesigner
         }
 
         /// <summary>
-        /// Each tick rebuilds and solves the matrix five times so transistor state and capacitor
-        /// voltage from one pass feed the next.
+        /// Each tick rebuilds and solves the matrix five times so transistor state from one pass
+        /// feeds the next; capacitor voltage advances once a tick, by the last pass.
         /// </summary>
         public static void RunSimulationTick(List<ShapeNode> components, List<CircuitJunction> junctions, Diagram diagram)
         {
@@ -495,7 +495,7 @@ namespace CircuitDesigner
                     {
                         int term1 = GetJunctionIndexOfTerminal(cs, 0, junctions);
                         int term2 = GetJunctionIndexOfTerminal(cs, 1, junctions);
-                        if (term2 != -1 && term1 != -1)
+                        if (term2 != -1 && term1 != -1 && iter == iterations - 1)
                         {
                             double v2 = (term2 >= 0 && term2 < currentVoltages.Length) ? currentVoltages[term2] : 0;
                             double v1 = (term1 >= 0 && term1 < currentVoltages.Length) ? currentVoltages[term1] : 0;

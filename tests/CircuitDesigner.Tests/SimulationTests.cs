@@ -102,8 +102,9 @@ public class SimulationTests
         double second = data.LastVoltage;
         CircuitSimulator.StopSimulation(diagram);
 
-        Assert.InRange(first, 0.1, 1);
-        Assert.InRange(second, first + 0.1, 9);
+        // One one-second step a tick through 100 ohms into 1 F.
+        Assert.Equal(0.089, first, 3);
+        Assert.Equal(0.177, second, 3);
     }
 
     [Fact]
