@@ -33,11 +33,11 @@ namespace CircuitDesigner
             ComponentImage = Image.FromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Icons", "resistorSchematic.png"));
             // Anchor order fixes terminal indices: 0 is the top point, 1 the bottom, which the
             // simulator reads as terminals 0 and 1.
-            AnchorPoint leftAnchor = new AnchorPoint(50f, 0f);
-            leftAnchor.Tag = "NegativeTerminal";
-            AnchorPoint rightAnchor = new AnchorPoint(50f, 100f);
-            rightAnchor.Tag = "PositiveTerminal";
-            NodeAnchorPoints = new AnchorPattern(new AnchorPoint[] { leftAnchor, rightAnchor });
+            AnchorPoint topAnchor = new AnchorPoint(50f, 0f);
+            topAnchor.Tag = "NegativeTerminal";
+            AnchorPoint bottomAnchor = new AnchorPoint(50f, 100f);
+            bottomAnchor.Tag = "PositiveTerminal";
+            NodeAnchorPoints = new AnchorPattern(new AnchorPoint[] { topAnchor, bottomAnchor });
             // Default resistance of 100 ohms, matching the simulator's fallback.
             CustomProperties = new double[] { 100.0 };
         }
