@@ -290,11 +290,7 @@ namespace CircuitDesigner
                         node.AnchorPattern = newComp.NodeAnchorPoints;
                     }
 
-                    float ew = 40;
-                    float eh = 40;
-                    float x = node.Bounds.X;
-                    float y = node.Bounds.Y;
-                    node.Bounds = new RectangleF(x, y, ew, eh);
+                    node.Bounds = new RectangleF(node.Bounds.X, node.Bounds.Y, 40, 40);
                     node.Text = null; // Cleaner look without label
                 }
             }
