@@ -166,9 +166,7 @@ namespace CircuitDesigner
                 return;
             }
 
-            var networkData = MapOutCircuitNetwork(batteryNode, diagram);
-            List<ShapeNode> componentsInCircuit = networkData.components;
-            List<DiagramLink> linksInCircuit = networkData.linkList;
+            var (componentsInCircuit, linksInCircuit) = MapOutCircuitNetwork(batteryNode, diagram);
             currentComponents = componentsInCircuit;
             List<CircuitJunction> junctions = IdentifyJunctions(linksInCircuit, componentsInCircuit);
             currentJunctions = junctions;
