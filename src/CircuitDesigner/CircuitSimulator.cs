@@ -239,22 +239,22 @@ namespace CircuitDesigner
             {
                 return;
             }
-            int baseVoltageQuantity = junctions.Count;
-            if (baseVoltageQuantity == 0)
+            int junctionCount = junctions.Count;
+            if (junctionCount == 0)
             {
                 return;
             }
             int batteryCount = components.Count(c => c.Tag is ComponentData cData && cData.ClassName == "Battery");
             // One unknown per junction plus one extra row per battery for its branch current
             // (modified nodal analysis).
-            int voltageQuantity = baseVoltageQuantity + batteryCount;
-            double[] currentVoltages = new double[voltageQuantity];
+            int unknownCount = junctionCount + batteryCount;
+            double[] currentVoltages = new double[unknownCount];
             int iterations = 5;
             for (int iter = 0; iter < iterations; iter++)
             {
-                double[,] matrix = new double[voltageQuantity, voltageQuantity];
-                double[] results = new double[voltageQuantity];
-                int extraEqIndex = baseVoltageQuantity;
+                double[,] matrix = new double[unknownCount, unknownCount];
+                double[] results = new double[unknownCount];
+                int extraEqIndex = junctionCount;
                 // The junction at the first wired battery's anchor 0 is the ground; its row and
                 // column are never stamped and keep zero. It defaults to 0 when no battery is
                 // wired.
